@@ -1,0 +1,170 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class GameTests
+{
+	public GameTests() => PlayerPrefs.DeleteAll();
+
+	static Host Launch(string user = null)
+	{
+		Environment.SetEnvironmentVariable("PLAY_GAMES_USER", user);
+		return new Host();
+	}
+
+	static int Balls => GameObject.FindGameObjectsWithTag("Ball").Length;
+
+	static string Output(Host host, string command)
+	{
+		var was = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		host.Run(command);
+		Console.SetOut(was);
+		return output.ToString();
+	}
+
+	[Fact]
+	public void LaunchShowsTheHudSavesDefaultsAndAppliesTheSavedChoice()
+	{
+		var host = Launch();
+		Assert.Equal(new[] { "000", "000", "02:00" }, new[] { host.Game.Points.text, host.Game.Shots.text, host.Game.Timeleft.text });
+		Assert.True(PlayerPrefs.HasKey("IdBall"));
+		Assert.True(host.Game.InitScreen.activeSelf);
+		PlayerPrefs.SetInt("IdBackboard", 2);
+		PlayerPrefs.SetInt("IdBall", 6);
+		host = Launch();
+		Assert.Equal(new[] { false, false, true }, Array.ConvertAll(host.Options.Backboards, b => b.activeSelf));
+		Assert.Same(host.Options.Balls[6], host.Game.Ball);
+	}
+
+	[Fact]
+	public void PlayHidesTheStartScreenSpawnsABallAndRunsTheClock()
+	{
+		var host = Launch();
+		host.Run("play");
+		Assert.False(host.Game.InitScreen.activeSelf);
+		Assert.True(host.Game.Placar.activeSelf);
+		Assert.Equal(1, Balls);
+		Assert.Single(host.Game.Net.sphereColliders);
+		host.Run("wait 1");
+		Assert.Equal("01:59", host.Game.Timeleft.text);
+	}
+
+	[Fact]
+	public void AShotThrowsFromTheReleasePointAndBringsTheNextBall()
+	{
+		var host = Launch();
+		host.Run("play");
+		host.Run("shoot 0.1 0.8");
+		Assert.Equal("(4, 32, 65)", host.LastThrown.velocity.ToString());
+		Assert.Equal("001", host.Game.Shots.text);
+		Assert.Equal(1, Balls);
+		host.Run("wait 0.2");
+		Assert.Equal(2, Balls);
+		host.Run("wait 15");
+		Assert.Equal(1, Balls);
+		Assert.False(host.LastThrown.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void ABasketCountsOnceAndOnlyAfterBeforePoint()
+	{
+		var host = Launch();
+		host.Run("play");
+		host.Run("shoot 0 1");
+		host.Run("hit Point");
+		Assert.Equal("000", host.Game.Points.text);
+		host.Run("hit BeforePoint");
+		Assert.Contains("point_add", Output(host, "hit Point"));
+		host.Run("hit Point");
+		Assert.Equal("001", host.Game.Points.text);
+		Assert.Equal(1, host.Game.NumberBallInRow);
+	}
+
+	[Fact]
+	public void BouncesSoundAndAMissThatHitsTheFloorEndsTheStreak()
+	{
+		var host = Launch();
+		host.Run("play");
+		host.Run("shoot 0 1");
+		host.Run("hit BeforePoint");
+		host.Run("hit Point");
+		Assert.Contains("sound: net from Ball0", Output(host, "hit Rede"));
+		Assert.Contains("sound: rim from Aro", Output(host, "hit Aro"));
+		Assert.Contains("sound: floor from Ball0", Output(host, "hit Chao"));
+		Assert.Equal(1, host.Game.NumberBallInRow);
+		host.Run("wait 0.2");
+		host.Run("shoot 0 1");
+		host.Run("hit Tabela");
+		Assert.Equal(1, host.Game.NumberBallInRow);
+		host.Run("hit Chao");
+		Assert.Equal(0, host.Game.NumberBallInRow);
+	}
+
+	[Fact]
+	public void TheClockTurnsRedThenTheMatchEndsWithTheRateBoxAndTheNickPrompt()
+	{
+		var host = Launch();
+		host.Run("play");
+		host.Run("wait 111");
+		Assert.StartsWith("<#ff0000>00:0", host.Game.Timeleft.text);
+		Assert.False(host.RateBox.Box.activeSelf);
+		host.Run("wait 10");
+		Assert.True(host.Game.stopTime);
+		Assert.True(host.RateBox.Box.activeSelf);
+		Assert.True(host.Game.Nick.activeSelf);
+	}
+
+	[Fact]
+	public void PauseHoldsTheClockUntilResumed()
+	{
+		var host = Launch();
+		host.Run("play");
+		host.Run("wait 1");
+		host.Run("pause");
+		host.Run("wait 5");
+		Assert.Equal("01:59", host.Game.Timeleft.text);
+		host.Run("pause");
+		host.Run("wait 1");
+		Assert.Equal("01:58", host.Game.Timeleft.text);
+	}
+
+	[Fact]
+	public void PlayAgainResetsTheMatch()
+	{
+		var host = Launch();
+		host.Run("play");
+		host.Run("shoot 0 1");
+		host.Run("wait 121");
+		host.Run("again");
+		Assert.True(host.Game.InitScreen.activeSelf);
+		Assert.Equal(new[] { "000", "000" }, new[] { host.Game.Points.text, host.Game.Shots.text });
+		Assert.Equal(0, Balls);
+		host.Run("play");
+		host.Run("wait 1");
+		Assert.Equal("01:59", host.Game.Timeleft.text);
+	}
+
+	[Fact]
+	public void TheRateBoxShowsUntilRatedAndTheRateButtonAlwaysShowsIt()
+	{
+		var host = Launch();
+		host.Run("play");
+		host.Run("wait 121");
+		Assert.True(host.RateBox.Box.activeSelf);
+		Assert.Contains("open url: market://", Output(host, "rate yes"));
+		Assert.False(host.RateBox.Box.activeSelf);
+		host.Run("again");
+		host.Run("play");
+		host.Run("wait 121");
+		Assert.False(host.RateBox.Box.activeSelf);
+		host.Run("rate");
+		Assert.True(host.RateBox.Box.activeSelf);
+		host.Run("rate later");
+		Assert.False(host.RateBox.Box.activeSelf);
+	}
+}
