@@ -24,6 +24,7 @@ public class Host
 		new GameObject("Camera").AddComponent<Camera>();
 		var main = new GameObject("main");
 		Game = main.AddComponent<gameController>();
+		Game.urlWS = Environment.GetEnvironmentVariable("RANKING_URL") ?? "http://localhost:5080/";
 		Options = main.AddComponent<optionsController>();
 		var canvas = Ui("Canvas", null, 800, 600);
 		Game.Points = Ui("Points", canvas).AddComponent<TextMeshProUGUI>();

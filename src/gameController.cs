@@ -35,7 +35,7 @@ public class gameController : MonoBehaviour {
 	public bool initGame;
 
 	//metodos do web service
-	private string urlWS = "http://www.gamestudio.example/clientes/basketballshot/";
+	public string urlWS = "http://www.gamestudio.example/clientes/basketballshot/";
 	private string methodGetRanking = "?method=get_ranking_new&id={0}&pontos={1}";
 	private string methodGetRankingSocial = "?method=get_ranking_new_social&id={0}&pontos={1}";
 	private string methodRegisterNick = "?method=register_nick&nick={0}";
