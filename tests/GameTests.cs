@@ -167,4 +167,88 @@ public class GameTests
 		host.Run("rate later");
 		Assert.False(host.RateBox.Box.activeSelf);
 	}
+
+	static void Baskets(Host host, int count)
+	{
+		for (int i = 0; i < count; i++)
+		{
+			host.Run("shoot 0 1");
+			host.Run("hit BeforePoint");
+			host.Run("hit Point");
+			host.Run("wait 0.2");
+		}
+	}
+
+	static void Miss(Host host)
+	{
+		host.Run("shoot 0 1");
+		host.Run("hit Chao");
+		host.Run("wait 0.2");
+	}
+
+	static string PreviewAfter(Host host, string command)
+	{
+		host.Run(command);
+		return host.PreviewBall.name;
+	}
+
+	[Fact]
+	public void WithoutSignInNothingIsReportedAndOnlyTheFirstItemsCanBeChosen()
+	{
+		var host = Launch();
+		host.Run("play");
+		Baskets(host, 5);
+		host.Run("wait 121");
+		host.Run("again");
+		host.Run("options");
+		Assert.Equal(new[] { "Ball0", "Ball0" }, new[] { PreviewAfter(host, "ball 1"), PreviewAfter(host, "ball -1") });
+		host.Run("backboard 1");
+		host.Run("background -1");
+		Assert.True(host.Options.Backboards[0].activeSelf && host.Options.Backgrounds[0].activeSelf);
+		Assert.Equal("", Output(host, "achievements"));
+	}
+
+	[Fact]
+	public void AStreakAndPointsUnlockTheirBallsAndLockedOnesAreSkippedBothWays()
+	{
+		var host = Launch("ace");
+		host.Run("play");
+		Baskets(host, 5);
+		for (int i = 0; i < 5; i++)
+		{
+			Miss(host);
+			Baskets(host, 3);
+		}
+		Assert.Equal("020", host.Game.Points.text);
+		host.Run("wait 121");
+		host.Run("again");
+		host.Run("options");
+		Assert.Equal(new[] { "Ball1", "Ball3", "Ball0", "Ball3" },
+			new[] { PreviewAfter(host, "ball 1"), PreviewAfter(host, "ball 1"), PreviewAfter(host, "ball 1"), PreviewAfter(host, "ball -1") });
+		Assert.Equal("achievements: YOUR_ACHIEVEMENT_ID_BALL_1 (completed), YOUR_ACHIEVEMENT_ID_BALL_3 (completed)",
+			Output(host, "achievements").Trim());
+	}
+
+	[Fact]
+	public void TheSavedTwoXBallPlaysTheNextMatchAndCancelRestoresTheSavedChoice()
+	{
+		var host = Launch("ace");
+		host.Run("play");
+		Baskets(host, 60);
+		host.Run("wait 121");
+		host.Run("again");
+		host.Run("options");
+		Assert.Equal("Ball6", PreviewAfter(host, "ball -1"));
+		Assert.True(host.Options.DoisX.activeSelf);
+		host.Run("save");
+		host.Run("options");
+		host.Run("background 1");
+		Assert.True(host.Options.Backgrounds[1].activeSelf);
+		host.Run("cancel");
+		Assert.True(host.Options.Backgrounds[0].activeSelf);
+		Assert.Null(host.PreviewBall);
+		host.Run("play");
+		Baskets(host, 1);
+		Assert.Equal("002", host.Game.Points.text);
+	}
 }
