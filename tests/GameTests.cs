@@ -251,4 +251,19 @@ public class GameTests
 		Baskets(host, 1);
 		Assert.Equal("002", host.Game.Points.text);
 	}
+
+	[Fact]
+	public void TheScalerShrinksTheRateBoxWithinItsParentAndOtherwiseKeepsScaleOne()
+	{
+		var host = Launch();
+		var box = (RectTransform)host.RateBox.Box.transform;
+		host.Run("rate");
+		Assert.Equal(1, box.localScale.x);
+		box.rect = new Rect { width = 1000, height = 500 };
+		host.Run("wait 0.02");
+		Assert.Equal(0.8f, box.localScale.x, 0.0001f);
+		box.SetParent(null);
+		host.Run("wait 0.02");
+		Assert.Equal(1, box.localScale.x);
+	}
 }

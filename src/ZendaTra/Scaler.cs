@@ -34,11 +34,10 @@ namespace ZendaTra
 			// find scale x value
 			var scaleX = 1.0F;
 			var rectWidth = rect.rect.width;
-			// Without a parent RectTransform the limit is 0, so the scale becomes 0 and the panel
-			// disappears.
+			// Without a parent RectTransform there is nothing to keep within: the scale stays 1.
 			var parentRectWidth = parentRect != null ? parentRect.rect.width : 0;
 			// A zero-size rect skips the division and keeps scale 1.
-			if (rectWidth > 0)
+			if (rectWidth > 0 && parentRect != null)
 			{
 				// Only shrinks, never enlarges: parent 400, maxWidth 1, rect 800 gives 0.5.
 				scaleX = Mathf.Min(1, parentRectWidth * maxWidth / rectWidth);
@@ -48,7 +47,7 @@ namespace ZendaTra
 			var scaleY = 1.0F;
 			var rectHeight = rect.rect.height;
 			var parentRectHeight =  parentRect != null ? parentRect.rect.height : 0;
-			if (rectHeight > 0)
+			if (rectHeight > 0 && parentRect != null)
 			{
 				scaleY = Mathf.Min(1, parentRectHeight * maxHeight / rectHeight);
 			}
