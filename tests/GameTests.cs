@@ -17,6 +17,8 @@ public class GameTests
 
 	static int Balls => GameObject.FindGameObjectsWithTag("Ball").Length;
 
+	static bool Unit(Quaternion q) => MathF.Abs(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w - 1) < 1e-4f;
+
 	static string Output(Host host, string command)
 	{
 		var was = Console.Out;
@@ -50,6 +52,7 @@ public class GameTests
 		Assert.True(host.Game.Placar.activeSelf);
 		Assert.Equal(1, Balls);
 		Assert.Single(host.Game.Net.sphereColliders);
+		Assert.True(Unit(GameObject.FindGameObjectsWithTag("Ball")[0].transform.rotation));
 		host.Run("wait 1");
 		Assert.Equal("01:59", host.Game.Timeleft.text);
 	}
@@ -201,7 +204,9 @@ public class GameTests
 		host.Run("wait 121");
 		host.Run("again");
 		host.Run("options");
+		Assert.True(Unit(host.PreviewBall.transform.rotation));
 		Assert.Equal(new[] { "Ball0", "Ball0" }, new[] { PreviewAfter(host, "ball 1"), PreviewAfter(host, "ball -1") });
+		Assert.True(Unit(host.PreviewBall.transform.rotation));
 		host.Run("backboard 1");
 		host.Run("background -1");
 		Assert.True(host.Options.Backboards[0].activeSelf && host.Options.Backgrounds[0].activeSelf);

@@ -20,7 +20,24 @@ namespace UnityEngine
 
 	public struct Quaternion
 	{
-		public Quaternion(float x, float y, float z, float w) { }
+		public float x, y, z, w;
+		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+		public static Quaternion identity => new Quaternion(0, 0, 0, 1);
+
+		/// <summary>Turns z degrees around z, then x around x, then y around y.</summary>
+		public static Quaternion Euler(float x, float y, float z) => Turn(0, 1, 0, y) * Turn(1, 0, 0, x) * Turn(0, 0, 1, z);
+
+		static Quaternion Turn(float ax, float ay, float az, float degrees)
+		{
+			var half = degrees * MathF.PI / 360;
+			return new Quaternion(ax * MathF.Sin(half), ay * MathF.Sin(half), az * MathF.Sin(half), MathF.Cos(half));
+		}
+
+		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
+			a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+			a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
+			a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
+			a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
 	}
 
 	public struct Rect
@@ -118,6 +135,7 @@ namespace UnityEngine
 		{
 			var copy = original.Copy();
 			copy.transform.position = position;
+			copy.transform.rotation = rotation;
 			return copy;
 		}
 
@@ -222,6 +240,7 @@ namespace UnityEngine
 	public class Transform : Component, IEnumerable
 	{
 		public Vector3 position, localScale = new Vector3(1, 1, 1);
+		public Quaternion rotation = Quaternion.identity;
 		List<Transform> children = new List<Transform>();
 		public Transform parent { get; private set; }
 		public Vector3 right => new Vector3(1, 0, 0);
