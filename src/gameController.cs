@@ -273,6 +273,8 @@ public class gameController : MonoBehaviour {
 	    if (www.isError || www.downloadHandler.text.Equals("erro"))
 	    {
 	        Debug.Log(www.error);
+	        SendNickButton.interactable = true;
+	        yield break;
 	    }
 	    else 
 	    {

@@ -12,12 +12,19 @@ public class RankingTests : IDisposable
 	public RankingTests()
 	{
 		PlayerPrefs.DeleteAll();
+		var url = FreeUrl();
+		server = new RankingServer(url);
+		Environment.SetEnvironmentVariable("RANKING_URL", url);
+	}
+
+	/// <summary>A loopback address that nothing listens on.</summary>
+	static string FreeUrl()
+	{
 		var free = new TcpListener(IPAddress.Loopback, 0);
 		free.Start();
 		var url = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
 		free.Stop();
-		server = new RankingServer(url);
-		Environment.SetEnvironmentVariable("RANKING_URL", url);
+		return url;
 	}
 
 	public void Dispose()
@@ -54,6 +61,12 @@ public class RankingTests : IDisposable
 		host.Run("nick");
 		Assert.True(host.Game.Nick.activeSelf);
 		Assert.False(PlayerPrefs.HasKey("nick"));
+		var url = host.Game.urlWS;
+		host.Game.urlWS = FreeUrl();
+		host.Run("nick ace");
+		Assert.True(host.Game.Nick.activeSelf && host.Game.SendNickButton.interactable);
+		Assert.False(host.Game.Ranking.activeSelf || PlayerPrefs.HasKey("nick"));
+		host.Game.urlWS = url;
 		host.Run("nick ace");
 		Assert.False(host.Game.Nick.activeSelf);
 		Assert.True(host.Game.Ranking.activeSelf);
