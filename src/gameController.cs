@@ -382,6 +382,8 @@ public class gameController : MonoBehaviour {
     	string adUnitId = "YOUR_INTERSTITIAL_AD_UNIT_ID";
 
 	    // Initialize an InterstitialAd.
+	    if(this.interstitial != null)
+			this.interstitial.Destroy();
 	    this.interstitial = new GoogleMobileAds.Api.InterstitialAd(adUnitId);
 	    GoogleMobileAds.Api.AdRequest request = new GoogleMobileAds.Api.AdRequest.Builder()
                 .AddTestDevice("SIMULATOR")  // My test device.

@@ -147,7 +147,7 @@ public class GameTests
 		Assert.True(host.Game.InitScreen.activeSelf);
 		Assert.Equal(new[] { "000", "000" }, new[] { host.Game.Points.text, host.Game.Shots.text });
 		Assert.Equal(0, Balls);
-		host.Run("play");
+		Assert.Contains("ad: InterstitialAd YOUR_INTERSTITIAL_AD_UNIT_ID destroyed", Output(host, "play"));
 		host.Run("wait 1");
 		Assert.Equal("01:59", host.Game.Timeleft.text);
 	}

@@ -195,6 +195,7 @@ namespace GoogleMobileAds.Api
 		public void LoadAd(AdRequest request) => loaded = true;
 		public bool IsLoaded() => loaded;
 		public void Show() => Console.WriteLine($"ad: {GetType().Name} {adUnitId} shown");
+		public void Destroy() => Console.WriteLine($"ad: {GetType().Name} {adUnitId} destroyed");
 	}
 
 	public class InterstitialAd : Ad { public InterstitialAd(string adUnitId) : base(adUnitId) { } }
