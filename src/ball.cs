@@ -81,7 +81,6 @@ public class ball : MonoBehaviour
 		{
 			initShot = false;
 			endShot = true;
-			Vector3 dragDistance = initPosition - transform.position;
 			GetComponent<Rigidbody>().isKinematic = false;
 			// The impulse comes from the release position, not the drag distance. With z at -6.5
 			// the forward push is 65.

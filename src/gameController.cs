@@ -161,7 +161,7 @@ public class gameController : MonoBehaviour {
 
 	public void initBall(){
 
-		GameObject step1 = (GameObject) Instantiate (Ball, new Vector3(0, -0.5f, -6.5f), Quaternion.Euler(UnityEngine.Random.Range(0,360),UnityEngine.Random.Range(0,360),
+		Instantiate (Ball, new Vector3(0, -0.5f, -6.5f), Quaternion.Euler(UnityEngine.Random.Range(0,360),UnityEngine.Random.Range(0,360),
 			UnityEngine.Random.Range(0,360)));
 		updateSpheres();
 	}

@@ -54,7 +54,7 @@ public class optionsController : MonoBehaviour {
 		}else{
 			DoisX.SetActive(false);
 		}
-		CurrentBall = (GameObject) Instantiate (Balls[IdBall], new Vector3(0, 0, -6.5f), Quaternion.identity);
+		CurrentBall = Instantiate (Balls[IdBall], new Vector3(0, 0, -6.5f), Quaternion.identity);
 
 		if(Social.localUser.authenticated){
 			Social.LoadAchievements(achievements => {
@@ -227,7 +227,7 @@ public class optionsController : MonoBehaviour {
 			DoisX.SetActive(false);
 		}
 		DestroyImmediate(CurrentBall);
-		CurrentBall = (GameObject) Instantiate (Balls[IdBall], new Vector3(0, 0, -6.5f), Quaternion.identity);
+		CurrentBall = Instantiate (Balls[IdBall], new Vector3(0, 0, -6.5f), Quaternion.identity);
 	}
 
 	private bool ReturnIsCompleted(string IdAchiement){
