@@ -32,7 +32,7 @@ public class ball : MonoBehaviour
 	private bool pointChecked;
 
 	/// <summary>
-	/// numero de cestas feitas em seguida
+	/// pontos que vale uma cesta feita com esta bola
 	/// </summary>
 	public int NumberPoint = 1;
 
