@@ -30,7 +30,8 @@ namespace UnityEngine
 		static Quaternion Turn(float ax, float ay, float az, float degrees)
 		{
 			var half = degrees * MathF.PI / 360;
-			return new Quaternion(ax * MathF.Sin(half), ay * MathF.Sin(half), az * MathF.Sin(half), MathF.Cos(half));
+			var sin = MathF.Sin(half);
+			return new Quaternion(ax * sin, ay * sin, az * sin, MathF.Cos(half));
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
